@@ -1,0 +1,24 @@
+using System;
+using System.Globalization;
+using System.Windows;
+using Cardio.Common;
+
+namespace Cardio.Research
+{
+    class App
+    {
+        [STAThread]
+        public static void Main(string[] args)
+        {
+            // Start from the user's current culture and override only the short date pattern and
+            // decimal separator, so dates read as yyyy-MM-dd and numbers use a dot.
+            CultureInfo ruCulture = CultureInfo.CreateSpecificCulture(CultureInfo.CurrentCulture.Name);
+            ruCulture.DateTimeFormat.ShortDatePattern = "yyyy-MM-dd";
+            ruCulture.NumberFormat.NumberDecimalSeparator = ".";
+            CultureInfo.DefaultThreadCurrentCulture = ruCulture;
+            Application app = new Application();
+            app.Run(new MainWindow { Args = args });
+        }
+
+    }
+}
