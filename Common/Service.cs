@@ -112,19 +112,27 @@ namespace Cardio.Common
             proxy.BeginGetContext(Pass, null);
             try
             {
-                using (HttpWebResponse response = Request("GET", context.Request.Url.PathAndQuery.Substring(1), null))
+                try
                 {
-                    context.Response.StatusCode = (int)response.StatusCode;
-                    context.Response.ContentType = response.ContentType;
-                    byte[] data = Read(response);
-                    context.Response.OutputStream.Write(data, 0, data.Length);
+                    using (HttpWebResponse response = Request("GET", context.Request.Url.PathAndQuery.Substring(1), null))
+                    {
+                        context.Response.StatusCode = (int)response.StatusCode;
+                        context.Response.ContentType = response.ContentType;
+                        byte[] data = Read(response);
+                        context.Response.OutputStream.Write(data, 0, data.Length);
+                    }
                 }
+                catch (WebException)
+                {
+                    context.Response.StatusCode = (int)HttpStatusCode.BadGateway;
+                }
+                context.Response.Close();
             }
-            catch (WebException)
+            catch (HttpListenerException)
             {
-                context.Response.StatusCode = (int)HttpStatusCode.BadGateway;
+                // The browser went away before the answer was written.
+                context.Response.Abort();
             }
-            context.Response.Close();
         }
 
         /// <summary>
