@@ -112,27 +112,19 @@ namespace Cardio.Common
             proxy.BeginGetContext(Pass, null);
             try
             {
-                try
+                using (HttpWebResponse response = Request("GET", context.Request.Url.PathAndQuery.Substring(1), null))
                 {
-                    using (HttpWebResponse response = Request("GET", context.Request.Url.PathAndQuery.Substring(1), null))
-                    {
-                        context.Response.StatusCode = (int)response.StatusCode;
-                        context.Response.ContentType = response.ContentType;
-                        byte[] data = Read(response);
-                        context.Response.OutputStream.Write(data, 0, data.Length);
-                    }
+                    context.Response.StatusCode = (int)response.StatusCode;
+                    context.Response.ContentType = response.ContentType;
+                    byte[] data = Read(response);
+                    context.Response.OutputStream.Write(data, 0, data.Length);
                 }
-                catch (WebException)
-                {
-                    context.Response.StatusCode = (int)HttpStatusCode.BadGateway;
-                }
-                context.Response.Close();
             }
-            catch (HttpListenerException)
+            catch (WebException)
             {
-                // The browser went away before the answer was written.
-                context.Response.Abort();
+                context.Response.StatusCode = (int)HttpStatusCode.BadGateway;
             }
+            context.Response.Close();
         }
 
         /// <summary>
