@@ -12,10 +12,10 @@ namespace Cardio.Research
         {
             // Start from the user's current culture and override only the short date pattern and
             // decimal separator, so dates read as yyyy-MM-dd and numbers use a dot.
-            CultureInfo ruCulture = CultureInfo.CreateSpecificCulture(CultureInfo.CurrentCulture.Name);
-            ruCulture.DateTimeFormat.ShortDatePattern = "yyyy-MM-dd";
-            ruCulture.NumberFormat.NumberDecimalSeparator = ".";
-            CultureInfo.DefaultThreadCurrentCulture = ruCulture;
+            CultureInfo culture = CultureInfo.CreateSpecificCulture(CultureInfo.CurrentCulture.Name);
+            culture.DateTimeFormat.ShortDatePattern = "yyyy-MM-dd";
+            culture.NumberFormat.NumberDecimalSeparator = ".";
+            CultureInfo.DefaultThreadCurrentCulture = culture;
             Application app = new Application();
             app.Run(new MainWindow { Args = args });
         }

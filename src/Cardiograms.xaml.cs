@@ -190,9 +190,9 @@ namespace Cardio.Research
 
             // Items are read by position in rowMenu: 0–2 are the three view entries, 3 is the
             // separator, 4 is the Download submenu. Reordering the XAML breaks these indices.
-            MenuItem analysisMenu = (MenuItem)dataGridRow.ContextMenu.Items[0];
-            MenuItem profileMenu = (MenuItem)dataGridRow.ContextMenu.Items[1];
-            MenuItem eventsMenu = (MenuItem)dataGridRow.ContextMenu.Items[2];
+            MenuItem profileMenu = (MenuItem)dataGridRow.ContextMenu.Items[0];
+            MenuItem eventsMenu = (MenuItem)dataGridRow.ContextMenu.Items[1];
+            MenuItem analysisMenu = (MenuItem)dataGridRow.ContextMenu.Items[2];
             MenuItem downloadMenu = (MenuItem)dataGridRow.ContextMenu.Items[4];
 
             // View entries act on grid.SelectedItem, so they are enabled only for exactly one

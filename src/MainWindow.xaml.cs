@@ -27,7 +27,7 @@ namespace Cardio.Research {
 				Service.Init (System.Configuration.ConfigurationManager.AppSettings.Get ("api"), int.Parse (System.Configuration.ConfigurationManager.AppSettings.Get ("port")));
 				string login = null;
 				string password = null;
-				int trys = 0;
+				int tries = 0;
 				// Command-line arguments may give login and password; a login is tried
 				// automatically only when both are given.
 				if (Args.Length > 0)
@@ -35,14 +35,14 @@ namespace Cardio.Research {
 				if (Args.Length > 1) {
 					password = Args [1];
 					Service.Instance.Login (login, password, Role.Researcher);
-					trys++;
+					tries++;
 				}
 				// Status 200 means signed in; the loop keeps prompting until success or the dialog
 				// is cancelled.
 				while (Service.Instance.LoginStatus != 200) {
 					// No error is shown before the first attempt, so the first dialog opens
 					// without a message.
-					if (trys > 0) {
+					if (tries > 0) {
 						// Status 0 means the server was not reached; any other status is taken as
 						// wrong credentials.
 						switch (Service.Instance.LoginStatus) {
@@ -56,14 +56,14 @@ namespace Cardio.Research {
 					}
 					// The dialog is prefilled with the last login and password so the user only
 					// corrects them.
-					LoginWindow l = new LoginWindow (login, password);
-					l.Owner = this;
-					l.ShowDialog ();
-					if (l.DialogResult.Value) {
-						login = l.Login;
-						password = l.Password;
+					LoginWindow loginWindow = new LoginWindow (login, password);
+					loginWindow.Owner = this;
+					loginWindow.ShowDialog ();
+					if (loginWindow.DialogResult.Value) {
+						login = loginWindow.Login;
+						password = loginWindow.Password;
 						Service.Instance.Login (login, password, Role.Researcher);
-						trys++;
+						tries++;
 					} else {
 						break;
 					}
