@@ -59,7 +59,7 @@ namespace Cardio.Research
 
                 // Queues one download per selected record, but only when that record's file JSON
                 // lists a matching recording type. Records without a match are skipped silently.
-                foreach (Cardiogram item in grid.SelectedItems.Cast<object>())
+                foreach (Cardiogram item in grid.SelectedItems)
                 {
                     long id = Convert.ToInt64(item.GetValue("id"));
                     
@@ -361,17 +361,15 @@ namespace Cardio.Research
         {
             try
             {
-                List<string> types = new List<string>(analysisI);
-
                 MainWindow win = (MainWindow)Application.Current.MainWindow;
 
-                foreach (Cardiogram item in grid.SelectedItems.Cast<object>())
+                foreach (Cardiogram item in grid.SelectedItems)
                 {
                     long id = Convert.ToInt64(item.GetValue("id"));
 
                     win.Downloads.Add(id, "cardiogram");
 
-                    foreach (string type in types)
+                    foreach (string type in analysisI)
                     {
                         win.Downloads.Add(id, type);
                     }
@@ -389,15 +387,13 @@ namespace Cardio.Research
         {
             try
             {
-                List<string> types = new List<string>(analysisII);
-
                 MainWindow win = (MainWindow)Application.Current.MainWindow;
 
-                foreach (Cardiogram item in grid.SelectedItems.Cast<object>())
+                foreach (Cardiogram item in grid.SelectedItems)
                 {
                     long id = Convert.ToInt64(item.GetValue("id"));
 
-                    foreach (string type in types)
+                    foreach (string type in analysisII)
                     {
                         win.Downloads.Add(id, type);
                     }
@@ -436,14 +432,14 @@ namespace Cardio.Research
 
                     // Advance by the count actually returned, so a short page still moves Start
                     // forward correctly.
-                    range.Start += ((object[])range.Items).Length;
+                    range.Start += range.Items.Length;
                 }
 
                 // The method list is fetched once, before the loop, and reused for every selected
                 // record.
                 MainWindow win = (MainWindow)Application.Current.MainWindow;
 
-                foreach (Cardiogram item in grid.SelectedItems.Cast<object>())
+                foreach (Cardiogram item in grid.SelectedItems)
                 {
                     long id = Convert.ToInt64(item.GetValue("id"));
                     

@@ -121,8 +121,7 @@ namespace Cardio.Research {
 					}
 				}
 				// Fetched only when no tab for this account is open yet; the profile is read-only.
-				JObject o = Cardio.Common.Service.Instance.Get ("profile", accountId.ToString ());
-				Profile profile = new Profile (o, true);
+				Profile profile = new Profile (Service.Instance.Get ("profile", accountId.ToString ()), true);
 				mainWindow.Tabs.SelectedItem = mainWindow.AddTab (new string [] { "account" }, accountId.ToString (), new View (profile), tag);
 			} catch (Exception ex) {
 				MessageBox.Show (Application.Current.MainWindow, ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);

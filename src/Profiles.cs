@@ -44,7 +44,7 @@ namespace Cardio.Research
                 // order only changes through columnHeader_Click.
                 Range range = Service.Instance.GetRange("profile", filter, order, desc, e.Start, e.End);
                 List<Profile> data = new List<Profile>();
-                foreach (dynamic item in (object[])range.Items)
+                foreach (dynamic item in range.Items)
                     data.Add(new Profile(item, true));
                 grid.ItemsSource = data;
                 // The server's Start and Total drive the navigator, which can differ from the
@@ -164,7 +164,7 @@ namespace Cardio.Research
                         return;
                     }
                 FilterValue[] value = new FilterValue[] { new FilterValue { Field = new FilterField { Name = "accountId" }, Value = accountId } };
-                parent.Tabs.SelectedItem = parent.AddTab(new string[] { "chart-line", "account" }, accountId.ToString(), new Cardiograms(value), tag);
+                parent.Tabs.SelectedItem = parent.AddTab(new string[] { "chart-line", "account" }, accountId, new Cardiograms(value), tag);
             }
             catch (Exception error)
             {
@@ -192,7 +192,7 @@ namespace Cardio.Research
                         return;
                     }
                 FilterValue[] value = new FilterValue[] { new FilterValue { Field = new FilterField { Name = "accountId" }, Value = accountId } };
-                parent.Tabs.SelectedItem = parent.AddTab(new string[] { "bookmark-check", "account" }, accountId.ToString(), new Events(value), tag);
+                parent.Tabs.SelectedItem = parent.AddTab(new string[] { "bookmark-check", "account" }, accountId, new Events(value), tag);
             }
             catch (Exception error)
             {
