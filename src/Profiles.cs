@@ -139,9 +139,9 @@ namespace Cardio.Research
             Profile profile = (Profile)row.Item;
             MenuItem cardiograms = (MenuItem)row.ContextMenu.Items[0];
             MenuItem events = (MenuItem)row.ContextMenu.Items[1];
-            // Both tabs filter by the account's own records, so they are enabled only for role 5;
+            // Both tabs filter by the account's own records, so they are enabled only for patients;
             // role is read as a long and the cast fails on any other type.
-            cardiograms.IsEnabled = events.IsEnabled = (long)profile.GetValue("role") == 5L;
+            cardiograms.IsEnabled = events.IsEnabled = (long)profile.GetValue("role") == (long)Role.Patient;
         }
 
         /// <summary>
