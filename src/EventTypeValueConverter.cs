@@ -4,7 +4,7 @@ using System.Windows.Data;
 
 namespace Cardio.Research {
 	/// <summary>
-	/// Shows an event type as its enum name in a binding; one-way only.
+	/// Shows an event type by its description in a binding; one-way only.
 	/// </summary>
 	public class EventTypeValueConverter: IValueConverter {
 		public object Convert (object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
